@@ -193,6 +193,7 @@ namespace ZalviRio
         public virtual extern bool ResetBaudrate(short port);
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(5)]
         public virtual extern int readApproximateTrackCount();
+        public virtual extern event _DTortaVikCommEvents_ReceivingEventHandler Receiving;
     }
 
     [ComImport, TypeLibType((short) 0x1010), Guid("4C47BE20-0821-4508-9DB8-C1B16885C2DA"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
