@@ -56,4 +56,13 @@ public class GpsDataTests
 		Assert.Equal(new[] { 35.1, 139.1, 1200 }, new[] { lat, lon, alt });
 		Assert.Equal("top", back.getWaypointName(0));
 	}
+
+	[Fact]
+	public void TheRegionOfAOneSegmentTrackRunningNorthEastSpansItsFirstAndLastFix()
+	{
+		CGpsData gd = Track(35.00, 139.00, 35.01, 139.01);
+		double north = 0, west = 0, south = 0, east = 0;
+		gd.getTrackRegion(ref north, ref west, ref south, ref east);
+		Assert.Equal(new[] { 35.01, 139.00, 35.00, 139.01 }, new[] { north, west, south, east });
+	}
 }

@@ -131,12 +131,14 @@ namespace GpsData
 					// 全体のリージョン更新
 					if( gmptrkrgn.lat_north < gmptrkdat[tno][i].Latitude ){
 						gmptrkrgn.lat_north = gmptrkdat[tno][i].Latitude;
-					}else if( gmptrkrgn.lat_south > gmptrkdat[tno][i].Latitude ){
+					}
+					if( gmptrkrgn.lat_south > gmptrkdat[tno][i].Latitude ){
 						gmptrkrgn.lat_south = gmptrkdat[tno][i].Latitude;
 					}
 					if( gmptrkrgn.lon_west > gmptrkdat[tno][i].Longitude ){
 						gmptrkrgn.lon_west = gmptrkdat[tno][i].Longitude;
-					}else if( gmptrkrgn.lon_east < gmptrkdat[tno][i].Longitude ){
+					}
+					if( gmptrkrgn.lon_east < gmptrkdat[tno][i].Longitude ){
 						gmptrkrgn.lon_east = gmptrkdat[tno][i].Longitude;
 					}
 				}
