@@ -36,6 +36,15 @@ static char *next_line(FILE *f)
 	return line;
 }
 
+/* Appends add zeroed elements of size bytes to the array p of *count elements. */
+static void *append(void *p, int *count, int add, size_t size)
+{
+	p = realloc(p, (*count + add) * size);
+	memset((char *)p + *count * size, 0, add * size);
+	*count += add;
+	return p;
+}
+
 void SetTimezoneOffset_GMPF(int o) { tz_offset = o; }
 
 void DeleteTrackAll_GMPF(void)
@@ -48,9 +57,7 @@ void DeleteTrackAll_GMPF(void)
 
 int AddTrack_GMPF(int tc)
 {
-	trk = realloc(trk, (trk_count + tc) * sizeof *trk);
-	memset(trk + trk_count, 0, tc * sizeof *trk);
-	trk_count += tc;
+	trk = append(trk, &trk_count, tc, sizeof *trk);
 	return 1;
 }
 
@@ -99,9 +106,7 @@ void DeleteWaypointAll_GMPF(void)
 
 int AddWaypointBuffer_GMPF(int wc)
 {
-	wpt = realloc(wpt, (wpt_count + wc) * sizeof *wpt);
-	memset(wpt + wpt_count, 0, wc * sizeof *wpt);
-	wpt_count += wc;
+	wpt = append(wpt, &wpt_count, wc, sizeof *wpt);
 	return wpt_count;
 }
 
@@ -228,7 +233,7 @@ int ReadIGCFile_GMPF(const char *filename, int datakind)
 	FILE *f = fopen(filename, "r");
 	struct tm d = {0};
 	time_t day = 0;
-	int last = -1, n = 0;
+	int last = -1;
 
 	if (!f) return 0;
 	DeleteTrackAll_GMPF();
@@ -252,8 +257,8 @@ int ReadIGCFile_GMPF(const char *filename, int datakind)
 
 			if (tod < last) day += 86400;
 			last = tod;
-			trk[0].pt = realloc(trk[0].pt, (n + 1) * sizeof(Point));
-			pt = &trk[0].pt[n++];
+			trk[0].pt = append(trk[0].pt, &trk[0].count, 1, sizeof(Point));
+			pt = &trk[0].pt[trk[0].count - 1];
 			pt->sg = 1;
 			pt->lat = (lad + lam / 60000.0) * (ns == 'S' ? -1 : 1);
 			pt->lon = (lod + lom / 60000.0) * (ew == 'W' ? -1 : 1);
@@ -261,7 +266,6 @@ int ReadIGCFile_GMPF(const char *filename, int datakind)
 			pt->t = (int)(day + tod);
 		}
 	}
-	trk[0].count = n;
 	fclose(f);
 	return 1;
 }
