@@ -19,6 +19,9 @@ int GdipGetImageHeight(void *image, unsigned *h);
 int GdipCreateFromHDC(void *hdc, void **graphics);
 int GdipDeleteGraphics(void *graphics);
 int GdipSetClipRectI(void *graphics, int x, int y, int w, int h, int mode);
+int GdipSetClipGraphics(void *graphics, void *src, int mode);
+int GdipGetDC(void *graphics, void **hdc);
+int GdipReleaseDC(void *graphics, void *hdc);
 int GdipDrawImageRectRectI(void *graphics, void *image, int dx, int dy, int dw, int dh,
 	int sx, int sy, int sw, int sh, int unit, void *attr, void *cb, void *cbdata);
 
@@ -113,13 +116,19 @@ int loadMapInfo_MapBmpMgr(const char *filename)
 
 void drawMap_MapBmpMgr(void *hdc, int x, int y, int w, int h)
 {
-	void *g;
+	void *g, *dc;
 	double x0, y0, x1, y1;
 
 	if (!map_img || GdipCreateFromHDC(hdc, &g) != 0) return;
 	Geocoord2Pixel_MapBmpMgr(map_n, map_w, &x0, &y0);
 	Geocoord2Pixel_MapBmpMgr(map_s, map_e, &x1, &y1);
-	GdipSetClipRectI(g, x, y, w - x, h - y, 0);
+	/* Like a real device context, draw only inside the area being painted: under Mono the hdc is
+	   the paint's own Graphics, whose clip is that area, and g starts with no clip. Its clip can
+	   be read only while its device context is released; it is taken again for ReleaseHdc. */
+	GdipReleaseDC(hdc, hdc);
+	GdipSetClipGraphics(g, hdc, 0);
+	GdipGetDC(hdc, &dc);
+	GdipSetClipRectI(g, x, y, w - x, h - y, 1);
 	GdipDrawImageRectRectI(g, map_img, (int)x0, (int)y0, (int)(x1 - x0), (int)(y1 - y0),
 		0, 0, map_pw, map_ph, 2, NULL, NULL, NULL);
 	GdipDeleteGraphics(g);

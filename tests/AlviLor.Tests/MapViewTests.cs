@@ -88,6 +88,30 @@ public class MapViewTests
 		}
 	}
 
+	// A partial repaint, such as a tooltip hiding, draws the map only inside the area it repaints.
+	[Fact]
+	public void APartialRepaintLeavesThePixelsOutsideItsClipAsTheyWere()
+	{
+		using (frmMain f = Ui.Open())
+		{
+			LoadMap(f);
+			Ui.Download(f, Ui.Memory);
+			Rectangle clip = new Rectangle(20, 40, 30, 20);
+			using (Bitmap shot = Ui.Paint(f))
+			using (Bitmap before = new Bitmap(shot))
+			{
+				using (Graphics g = Graphics.FromImage(shot))
+				{
+					g.SetClip(clip);
+					Ui.Call(f, "frmMain_Paint", f, new PaintEventArgs(g, clip));
+				}
+				for (int x = 0; x < shot.Width; x++)
+					for (int y = 0; y < shot.Height; y++)
+						if (!clip.Contains(x, y)) Assert.Equal(before.GetPixel(x, y), shot.GetPixel(x, y));
+			}
+		}
+	}
+
 	[Fact]
 	public void DraggingMovesMapAndTrackWithTheMouse()
 	{
