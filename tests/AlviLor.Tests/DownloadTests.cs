@@ -12,9 +12,7 @@ public class DownloadTests
 	{
 		using (frmMain f = Ui.Open())
 		{
-			frmTortaVikDownload dialog = null;
-			Environment.SetEnvironmentVariable("TORTAVIK_LOGGER", Ui.Temp(".txt", Ui.Memory));
-			Ui.Click(f, "tSBDownload_Click", d => { dialog = (frmTortaVikDownload)d; Ui.PressDownload(d); });
+			Form dialog = Ui.Download(f, Ui.Memory);
 
 			Assert.False(dialog.Visible);
 			Assert.Equal(5, Ui.Field<ToolStripProgressBar>(dialog, "toolStripProgressBar1").Maximum);

@@ -105,10 +105,10 @@ internal static class Ui
 		All(dialog).OfType<Button>().Single().PerformClick();
 	}
 
-	internal static void Download(frmMain f, string memory)
+	internal static Form Download(frmMain f, string memory)
 	{
 		Environment.SetEnvironmentVariable("TORTAVIK_LOGGER", Temp(".txt", memory));
-		Click(f, "tSBDownload_Click", PressDownload);
+		return Click(f, "tSBDownload_Click", PressDownload).Single();
 	}
 
 	internal static PointF Pixel(double lat, double lon)
