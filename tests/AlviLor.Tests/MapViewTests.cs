@@ -166,4 +166,17 @@ public class MapViewTests
 			Assert.Equal(Center(), Ui.Pixel(35.00, 139.00));
 		}
 	}
+
+	[Fact]
+	public void LoadingAFileWithOnlyWaypointsOverAMapKeepsTheWaypointsAndDrawsNoTrack()
+	{
+		using (frmMain f = Ui.Open())
+		{
+			LoadMap(f);
+			string file = Ui.Temp(".gm2", "GM2 0 0 1\nW 35.01 139.02 110 400 0 0 0\nsummit\n\n");
+			Ui.Click(f, "tSBLoad_Click", Ui.ChooseFile(file, 1));
+			Assert.Equal(0, Ui.Field<int>(f, "m_trackDataCount"));
+			Assert.Equal("summit", Ui.Field<GpsData.CGpsData>(f, "gd").getWaypointName(0));
+		}
+	}
 }

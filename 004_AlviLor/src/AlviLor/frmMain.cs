@@ -542,9 +542,9 @@ namespace AlviLor
 			// Resetting the drag anchor and zoom after a load makes the new data start from the
 			// fitted, unzoomed view.
 			s_xxx = s_yyy = -9999;
-			m_trackDataCount = gd.getTrackDataCount(0);
+			m_trackDataCount = (0 < gd.getTrackCount()) ? gd.getTrackDataCount(0) : 0;
 			m_zoomf = 1.0;
-			setupViewParameter();
+			if (0 < m_trackDataCount) setupViewParameter();
 			this.Invalidate(false);
 		}
 
@@ -589,9 +589,8 @@ namespace AlviLor
 				}
 				gd.updateTrackProp(n);
 			}
-			// Only track 0 is counted for drawing; this indexes element 0 and so needs at least
-			// one track in the file.
-			m_trackDataCount = trackDataCount[0];
+			// Only track 0 is counted for drawing; a file with no tracks leaves nothing to draw.
+			m_trackDataCount = (0 < trackCount) ? trackDataCount[0] : 0;
 			
 			gd.gmphdr.waypoint_count = CGarmapFileDLLWrapper.GetWaypointCount_GMPF();
 			gd.allocateWaypoint(gd.gmphdr.waypoint_count);
