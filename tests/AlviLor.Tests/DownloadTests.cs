@@ -39,6 +39,19 @@ public class DownloadTests
 	}
 
 	[Fact]
+	public void ASecondDownloadTakesTheRegionOfItsOwnTrackOnly()
+	{
+		using (frmMain f = Ui.Open())
+		{
+			Ui.Download(f, "ID 7\nTRACK far\n36.00 140.00 100 1700006380\n");
+			Ui.Download(f, Ui.Memory);
+			double north = 0, west = 0, south = 0, east = 0;
+			Ui.Field<CGpsData>(f, "gd").getTrackRegion(ref north, ref west, ref south, ref east);
+			Assert.Equal(new[] { 35.04, 139.00, 35.00, 139.06 }, new[] { north, west, south, east });
+		}
+	}
+
+	[Fact]
 	public void APortThatWillNotOpenIsReportedAndTheDialogStays()
 	{
 		using (frmMain f = Ui.Open())

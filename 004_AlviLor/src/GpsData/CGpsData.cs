@@ -45,10 +45,11 @@ namespace GpsData
 			gmptrkdat = null;
 		}
 		/// <summary>
-		/// Any earlier track headers and point arrays are replaced without being kept.
+		/// Any earlier track headers, point arrays and region are replaced without being kept.
 		/// </summary>
 		public bool allocateTrack(int nTracks)
 		{
+			gmptrkrgn.clear();
 			gmphdr.track_count = nTracks;
 			gmptrkhdr = new GpsDataClass_TrackHeader[nTracks];
 			gmptrkdat = new GpsDataClass_TrackData[nTracks][];
