@@ -268,7 +268,10 @@ namespace AlviLor
 					path[i] = new GraphicsPath();
 					path[i].StartFigure();
 					path[i].AddLines(points[i]);
-					e.Graphics.DrawPath(new System.Drawing.Pen(Color.FromArgb(255,255,0,0),2), path[i]);
+					using (System.Drawing.Pen pen = new System.Drawing.Pen(Color.FromArgb(255,255,0,0),2)){
+						e.Graphics.DrawPath(pen, path[i]);
+					}
+					path[i].Dispose();
 				}
 			}
 		}

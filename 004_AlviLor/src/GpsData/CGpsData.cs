@@ -274,11 +274,12 @@ namespace GpsData
 		public bool load(String filename)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(CGpsData));
-			FileStream fs = new FileStream(filename, FileMode.Open);
+			CGpsData newData;
 			// The file is read into a fresh object first, then its fields are copied over ours, so
 			// a failed read leaves the current data unchanged.
-			CGpsData newData = (CGpsData)serializer.Deserialize(fs);
-			fs.Close();
+			using (FileStream fs = new FileStream(filename, FileMode.Open)){
+				newData = (CGpsData)serializer.Deserialize(fs);
+			}
 
 			gmphdr      = newData.gmphdr;
 			gmptrkhdr   = newData.gmptrkhdr;
