@@ -2,14 +2,13 @@ namespace ZalviRio
 {
     using System;
     using System.Runtime.InteropServices;
-    using System.Threading;
 
     [ComImport, Guid("4C47BE20-0821-4508-9DB8-C1B16885C2DA"), CoClass(typeof(TortaVikCommClass))]
     public interface TortaVikComm : _DTortaVikComm, _DTortaVikCommEvents_Event
     {
     }
 
-    [ComEventInterface(typeof(_DTortaVikCommEvents), typeof(_DTortaVikCommEvents_EventProvider)), ComVisible(false), TypeLibType((short) 0x10)]
+    [ComEventInterface(typeof(_DTortaVikCommEvents), typeof(_DTortaVikCommEvents_EventProvider)), ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
     public interface _DTortaVikCommEvents_Event
     {
         event _DTortaVikCommEvents_ReceivingEventHandler Receiving;
@@ -28,8 +27,7 @@ namespace ZalviRio
         /// </summary>
         public void Finalize()
         {
-            Monitor.Enter(this);
-            try
+            lock (this)
             {
                 if (this.m_ConnectionPoint != null)
                 {
@@ -41,10 +39,6 @@ namespace ZalviRio
                     this.m_ConnectionPoint = null;
                     this.m_aEventSinkHelpers = null;
                 }
-            }
-            finally
-            {
-                Monitor.Exit(this);
             }
         }
     }

@@ -5,13 +5,12 @@ namespace ZalviRio
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
-    using System.Threading;
 
     /// <summary>
     /// Each subscribed handler gets its own sink object. The device calls Receiving on the sink,
     /// and the sink forwards the call to that one delegate.
     /// </summary>
-    [ClassInterface(ClassInterfaceType.None), TypeLibType((short) 0x10)]
+    [ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FHidden)]
     public sealed class _DTortaVikCommEvents_SinkHelper : _DTortaVikCommEvents
     {
         public _DTortaVikCommEvents_ReceivingEventHandler m_ReceivingDelegate;
@@ -60,8 +59,7 @@ namespace ZalviRio
         /// </summary>
         public void add_Receiving(_DTortaVikCommEvents_ReceivingEventHandler handler)
         {
-            Monitor.Enter(this);
-            try
+            lock (this)
             {
                 // The connection point is looked up lazily. It is also looked up again after the
                 // last handler was removed, because remove_Receiving nulls it.
@@ -70,17 +68,11 @@ namespace ZalviRio
                     this.Init();
                 }
                 _DTortaVikCommEvents_SinkHelper helper = new _DTortaVikCommEvents_SinkHelper();
-                int pdwCookie = 0;
                 // Advise can throw. The helper is added to the list only after Advise succeeds, so
                 // a failed subscription leaves no entry to unadvise.
-                this.m_ConnectionPoint.Advise(helper, out pdwCookie);
-                helper.m_dwCookie = pdwCookie;
+                this.m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                 helper.m_ReceivingDelegate = handler;
                 this.m_aEventSinkHelpers.Add(helper);
-            }
-            finally
-            {
-                Monitor.Exit(this);
             }
         }
 
@@ -94,19 +86,16 @@ namespace ZalviRio
         {
             // Init runs under the lock taken in add_Receiving. It replaces the sink list, so it
             // must only run when no sinks are registered.
-            IConnectionPoint ppCP = null;
-            Guid riid = new Guid(new byte[] { 0x68, 0xa4, 0x87, 0x9a, 0x7b, 0xf1, 0xa8, 0x4b, 0x94, 250, 0x8d, 0x1f, 0x23, 0x48, 0xbb, 0xa8 });
+            Guid riid = typeof(_DTortaVikCommEvents).GUID;
             // The source object is asked for the connection point identified by riid. Events only
             // arrive if this id matches the device's event interface.
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
         public void remove_Receiving(_DTortaVikCommEvents_ReceivingEventHandler handler)
         {
-            Monitor.Enter(this);
-            try
+            lock (this)
             {
                 if (this.m_aEventSinkHelpers != null)
                 {
@@ -138,10 +127,6 @@ namespace ZalviRio
                     }
                 }
             }
-            finally
-            {
-                Monitor.Exit(this);
-            }
         }
     }
 
@@ -149,7 +134,7 @@ namespace ZalviRio
     /// This is the device's COM class. Calls are dispatched by DispId, so each DispId must match
     /// the control's type library; member order and names do not matter.
     /// </summary>
-    [ComImport, Guid("C6463173-58D5-4519-A290-DD4FAF5C6EFC"), ClassInterface(ClassInterfaceType.None), ComSourceInterfaces("ZalviRio._DTortaVikCommEvents\0\0"), TypeLibType((short) 0x22)]
+    [ComImport, Guid("C6463173-58D5-4519-A290-DD4FAF5C6EFC"), ClassInterface(ClassInterfaceType.None), ComSourceInterfaces("ZalviRio._DTortaVikCommEvents\0\0"), TypeLibType(TypeLibTypeFlags.FCanCreate | TypeLibTypeFlags.FControl)]
     public class TortaVikCommClass : _DTortaVikComm, TortaVikComm, _DTortaVikCommEvents_Event
     {
         /// <summary>
@@ -196,7 +181,7 @@ namespace ZalviRio
         public virtual extern event _DTortaVikCommEvents_ReceivingEventHandler Receiving;
     }
 
-    [ComImport, TypeLibType((short) 0x1010), Guid("4C47BE20-0821-4508-9DB8-C1B16885C2DA"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable), Guid("4C47BE20-0821-4508-9DB8-C1B16885C2DA"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _DTortaVikComm
     {
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(2)]
@@ -231,7 +216,7 @@ namespace ZalviRio
         int readApproximateTrackCount();
     }
 
-    [ComImport, Guid("9A87A468-F17B-4BA8-94FA-8D1F2348BBA8"), TypeLibType((short) 0x1000), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("9A87A468-F17B-4BA8-94FA-8D1F2348BBA8"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _DTortaVikCommEvents
     {
         /// <summary>
