@@ -11,8 +11,8 @@ namespace AlviLor
 {
 	public class frmMain : System.Windows.Forms.Form
 	{
-		int s_xxx = -9999;
-		int s_yyy = -9999;
+		int m_dragX = -9999;
+		int m_dragY = -9999;
 		double m_zoomf = 1.0;
 		CGpsData gd = new CGpsData();
 		
@@ -289,8 +289,8 @@ namespace AlviLor
 
 		private void tSBDownload_Click(object sender, System.EventArgs e)
 		{
-			double d1=0.0, d2=0.0, d3=0.0;
-			int n1=0;
+			double lat=0.0, lon=0.0, alt=0.0;
+			int ts=0;
 			int segCount=1;
 			
 			// The field is set only while the modal dialog is open, so the Receiving handler
@@ -317,29 +317,29 @@ namespace AlviLor
 			
 			// Reading fix 0 first seeds utc_old, so the loop's first comparison gives a gap of
 			// zero and the track always starts in segment 1.
-			axTortaVikComm1.getTrackData(0, ref d1, ref d2, ref d3, ref n1);
-			int utc_old = n1;
+			axTortaVikComm1.getTrackData(0, ref lat, ref lon, ref alt, ref ts);
+			int utc_old = ts;
 			for (int c=0; c<m_trackDataCount; c++){
-				axTortaVikComm1.getTrackData(c, ref d1, ref d2, ref d3, ref n1);
+				axTortaVikComm1.getTrackData(c, ref lat, ref lon, ref alt, ref ts);
 				// A gap of more than 30 between consecutive fix times starts a new segment; e.g.
 				// times 100, 110, 145 put the third fix in segment 2 because 145 - 110 = 35.
-				if (30 < n1 - utc_old){
+				if (30 < ts - utc_old){
 					segCount++;
 				}
 				
 				GpsDataClass_TrackData td = new GpsDataClass_TrackData();
-				td.Latitude = d1;
-				td.Longitude = d2;
-				td.Altitude = d3;
+				td.Latitude = lat;
+				td.Longitude = lon;
+				td.Altitude = alt;
 				td.SegmentNo = (short)segCount;
-				td.time_utc = n1;
+				td.time_utc = ts;
 				td.Direction = 0;
 				td.Distance = 0.0;
 				td.spare[0] = 0;
 				td.spare[1] = 0;
 				gd.setTrackData(0, c, td);
 				
-				utc_old = n1;
+				utc_old = ts;
 			}
 			gd.updateTrackProp(0);
 			
@@ -351,8 +351,8 @@ namespace AlviLor
 		
 				// A waypoint takes its position from the track fix whose index the logger reports
 				// for it, so this needs the track data read from the same download.
-				axTortaVikComm1.getTrackData(number, ref d1, ref d2, ref d3, ref n1);
-				gd.setWaypointPosition(c, d1, d2, d3);
+				axTortaVikComm1.getTrackData(number, ref lat, ref lon, ref alt, ref ts);
+				gd.setWaypointPosition(c, lat, lon, alt);
 				gd.setWaypointName(c, axTortaVikComm1.getPoiNameStr(c));
 				gd.setWaypointProp(c, 400.0, 0.0, 0.0);
 			}
@@ -364,31 +364,31 @@ namespace AlviLor
 		
 		private void frmMain_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			s_xxx = e.X;
-			s_yyy = e.Y;
+			m_dragX = e.X;
+			m_dragY = e.Y;
 		}
 
 		private void frmMain_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			// -9999 marks no drag in progress; a move without a prior button press leaves the map
 			// where it is.
-			if (s_xxx==-9999 || s_yyy==-9999) return;
+			if (m_dragX==-9999 || m_dragY==-9999) return;
 			
-			int dx = e.X - s_xxx;
-			int dy = e.Y - s_yyy;
+			int dx = e.X - m_dragX;
+			int dy = e.Y - m_dragY;
 			
 			CMapBmpManagerDLLWrapper.shift_MapBmpMgr(dx, dy);
 			
 			// The anchor moves to the current point, so each shift is the step since the last move
 			// and not since the press.
-			s_xxx = e.X;
-			s_yyy = e.Y;
+			m_dragX = e.X;
+			m_dragY = e.Y;
 			this.Invalidate(false);
 		}
 
 		private void frmMain_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			s_xxx = s_yyy = -9999;
+			m_dragX = m_dragY = -9999;
 		}
 
 		private void tSBZoomIn_Click(object sender, System.EventArgs e)
@@ -544,7 +544,7 @@ namespace AlviLor
 			
 			// Resetting the drag anchor and zoom after a load makes the new data start from the
 			// fitted, unzoomed view.
-			s_xxx = s_yyy = -9999;
+			m_dragX = m_dragY = -9999;
 			m_trackDataCount = (0 < gd.getTrackCount()) ? gd.getTrackDataCount(0) : 0;
 			m_zoomf = 1.0;
 			if (0 < m_trackDataCount) setupViewParameter();
@@ -573,17 +573,17 @@ namespace AlviLor
 				gd.allocateTrackData(n, trackDataCount[n]); 
 				for (int i=0; i<trackDataCount[n]; i++){
 					double lat = 0.0, lon=0.0, height=0.0;
-					int uncUTC;
+					int unixUTC;
 					short segNo;
 					segNo = (short)(CGarmapFileDLLWrapper.GetTrackPosition_GMPF(
 						n, i, ref lat, ref lon, ref height));
-					uncUTC = CGarmapFileDLLWrapper.GetTrackUnixUTC_GMPF(n, i);
+					unixUTC = CGarmapFileDLLWrapper.GetTrackUnixUTC_GMPF(n, i);
 					GpsDataClass_TrackData td = new GpsDataClass_TrackData();
 					td.Latitude = lat;
 					td.Longitude = lon;
 					td.Altitude = height;
 					td.SegmentNo = segNo;
-					td.time_utc = uncUTC;
+					td.time_utc = unixUTC;
 					td.Direction = 0;
 					td.Distance = 0.0;
 					td.spare[0] = 0;
@@ -647,21 +647,21 @@ namespace AlviLor
 				String strName, strCmt;
 				double lat=0.0, lon=0.0, height=0.0;
 				double radius=0.0, limitH1=0.0, limitH2=0.0;
-				short num = 400;
-				float fRotation = 0.0F;
+				short rad = 400;
+				float dst = 0.0F;
 
 				strName = gd.getWaypointName(n);
 				strCmt  = gd.getWaypointComment(n);
 				gd.getWaypointPosition(n, ref lat, ref lon, ref height);
 				gd.getWaypointProp(n, ref radius, ref limitH1, ref limitH2);
-				// The radius is stored as a double but written as a short symbol value, so any
-				// fractional part is cut off.
-				num = (short)radius;
+				// The radius is stored as a double but written as a short, so any fractional part
+				// is cut off.
+				rad = (short)radius;
 				
 				
 				CGarmapFileDLLWrapper.SetWaypointData_GMPF(
 					n, strName, strCmt, lat, lon, height,
-					num, fRotation, 0, 0);
+					rad, dst, 0, 0);
 			}
 			
 			ret = true;
