@@ -268,7 +268,7 @@ namespace AlviLor
 					path[i] = new GraphicsPath();
 					path[i].StartFigure();
 					path[i].AddLines(points[i]);
-					using (System.Drawing.Pen pen = new System.Drawing.Pen(Color.FromArgb(255,255,0,0),2)){
+					using (System.Drawing.Pen pen = new System.Drawing.Pen(Color.Red,2)){
 						e.Graphics.DrawPath(pen, path[i]);
 					}
 					path[i].Dispose();
@@ -331,7 +331,7 @@ namespace AlviLor
 				td.Latitude = lat;
 				td.Longitude = lon;
 				td.Altitude = alt;
-				td.SegmentNo = (short)segCount;
+				td.SegmentNo = segCount;
 				td.time_utc = ts;
 				td.Direction = 0;
 				td.Distance = 0.0;
@@ -562,13 +562,10 @@ namespace AlviLor
 		
 		private bool copyGMF2Internal()
 		{
-			bool ret = false;
-
 			int trackCount = CGarmapFileDLLWrapper.GetTrackCount_GMPF();
 			gd.allocateTrack(trackCount);
 			int[] trackDataCount = new int[trackCount];
 			for (int n=0; n<trackCount; n++){
-				trackDataCount[n] = 0;
 				trackDataCount[n] = CGarmapFileDLLWrapper.GetTrackDataCount_GMPF(n);
 				gd.allocateTrackData(n, trackDataCount[n]); 
 				for (int i=0; i<trackDataCount[n]; i++){
@@ -611,14 +608,11 @@ namespace AlviLor
 				gd.setWaypointProp(n, radiusW, limitH1, limitH2);
 			}
 			
-			ret = true;
-			return ret;
+			return true;
 		}
 		
 		private bool copyInternal2GMF()
 		{
-			bool ret = false;
-
 			int trackCount = gd.getTrackCount();
 			// The sign is flipped because the internal offset and the file library offset are
 			// counted in opposite directions.
@@ -647,7 +641,7 @@ namespace AlviLor
 				String strName, strCmt;
 				double lat=0.0, lon=0.0, height=0.0;
 				double radius=0.0, limitH1=0.0, limitH2=0.0;
-				short rad = 400;
+				short rad;
 				float dst = 0.0F;
 
 				strName = gd.getWaypointName(n);
@@ -664,8 +658,7 @@ namespace AlviLor
 					rad, dst, 0, 0);
 			}
 			
-			ret = true;
-			return ret;
+			return true;
 		}
 
 		private void setupViewParameter()
